@@ -110,6 +110,7 @@ public class Form1Tests : IDisposable
 		Assert.Equal(new Size(384,288),shown.Size);
 		Assert_Frame(384,288,(x,y)=>Source(160+(int)(x/0.8),120+(int)(y/0.8)));
 		double rate=double.Parse(Get<TextBox>("textBox_rate").Text),interval=double.Parse(Get<TextBox>("textBox_interval").Text);
+		Assert.InRange(interval,0.03,1.0);
 		Assert.InRange(rate*interval,0.999999,1.000001);
 	}
 
