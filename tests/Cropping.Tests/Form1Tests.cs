@@ -114,6 +114,16 @@ public class Form1Tests : IDisposable
 		Assert.InRange(rate*interval,0.999999,1.000001);
 	}
 
+	// Every frame brings a new Bitmap: after Stop and a frame still in flight, none comes.
+	void Assert_Stop_Ends_Frames()
+	{
+		Click("button_stop_Click");
+		Pump(300);
+		Image last=Get<PictureBox>("pictureBox1").Image;
+		Pump(400);
+		Assert.Same(last,Get<PictureBox>("pictureBox1").Image);
+	}
+
 	[Fact]
 	public void Start_finds_four_ports_and_sets_the_defaults()
 	{
@@ -140,11 +150,7 @@ public class Form1Tests : IDisposable
 	{
 		Click("button_continue_Click");
 		Assert.True(Wait(()=>int.Parse("0"+Get<TextBox>("textBox_C").Text)>=5));
-		Click("button_stop_Click");
-		Pump(200);
-		string stopped=Get<TextBox>("textBox_C").Text;
-		Pump(300);
-		Assert.Equal(stopped,Get<TextBox>("textBox_C").Text);
+		Assert_Stop_Ends_Frames();
 	}
 
 	[Fact]
@@ -153,11 +159,7 @@ public class Form1Tests : IDisposable
 		var frames=new HashSet<Image>();
 		Click("button_auto_Click");
 		Assert.True(Wait(()=>frames.Add(Get<PictureBox>("pictureBox1").Image) && frames.Count>4));
-		Click("button_stop_Click");
-		Pump(300);
-		Image last=Get<PictureBox>("pictureBox1").Image;
-		Pump(400);
-		Assert.Same(last,Get<PictureBox>("pictureBox1").Image);
+		Assert_Stop_Ends_Frames();
 	}
 
 	[Fact]
