@@ -16,9 +16,9 @@ static class User32
 	static int SendMessage(IntPtr hWnd,int Msg,int wParam,int lParam)
 	{
 		Control window=Control.FromHandle(hWnd);
-		object[] m={Message.Create(hWnd,Msg,(IntPtr)wParam,(IntPtr)lParam)};
 		if(window==null)
 			return 0;
+		object[] m={Message.Create(hWnd,Msg,(IntPtr)wParam,(IntPtr)lParam)};
 		MethodInvoker deliver=delegate{DefWndProc.Invoke(window,m);};
 		if(!window.InvokeRequired)
 			deliver();

@@ -15,6 +15,7 @@ using Xunit;
 public class Form1Tests : IDisposable
 {
 	const BindingFlags Private=BindingFlags.NonPublic|BindingFlags.Instance;
+	static readonly string[] Crop_Fields=new[]{"textBox_XO","textBox_YO","textBox_XA","textBox_YA","textBox_XS","textBox_YS"};
 	readonly List<string> messages=new List<string>();
 	readonly System.Windows.Forms.Timer closer=new System.Windows.Forms.Timer();
 	readonly Form1 form;
@@ -29,8 +30,7 @@ public class Form1Tests : IDisposable
 			{
 				FieldInfo text=box.GetType().GetField("msgbox_text",Private);
 				if(text!=null)
-					lock(messages)
-						messages.Add((string)text.GetValue(box));
+					messages.Add((string)text.GetValue(box));
 				box.BeginInvoke(new MethodInvoker(box.Close));
 			}
 		};
@@ -73,8 +73,7 @@ public class Form1Tests : IDisposable
 
 	bool Shown(string message)
 	{
-		lock(messages)
-			return messages.Contains(message);
+		return messages.Contains(message);
 	}
 
 	// The test picture of NTSC input 0 in its first frame: bars 80 pixels wide, brightness steps of
@@ -128,7 +127,7 @@ public class Form1Tests : IDisposable
 	public void Start_finds_four_ports_and_sets_the_defaults()
 	{
 		Assert.True(Wait(()=>Shown(" Total No. of AngeloRTV Port  = 4")));
-		Assert.Equal(new[]{"160","120","480","360","0.8","0.8"},new[]{"textBox_XO","textBox_YO","textBox_XA","textBox_YA","textBox_XS","textBox_YS"}.Select(t=>Get<TextBox>(t).Text));
+		Assert.Equal(new[]{"160","120","480","360","0.8","0.8"},Crop_Fields.Select(t=>Get<TextBox>(t).Text));
 		Assert.True(Get<RadioButton>("radioButton_callback").Checked);
 	}
 
@@ -187,10 +186,10 @@ public class Form1Tests : IDisposable
 	[Fact]
 	public void Set_config_fills_empty_fields_and_grabs_the_corner()
 	{
-		foreach(string t in new[]{"textBox_XO","textBox_YO","textBox_XA","textBox_YA","textBox_XS","textBox_YS"})
+		foreach(string t in Crop_Fields)
 			Get<TextBox>(t).Text="";
 		Click("button_set_Click");
-		Assert.Equal(new[]{"0","0","10","10","1","1"},new[]{"textBox_XO","textBox_YO","textBox_XA","textBox_YA","textBox_XS","textBox_YS"}.Select(t=>Get<TextBox>(t).Text));
+		Assert.Equal(new[]{"0","0","10","10","1","1"},Crop_Fields.Select(t=>Get<TextBox>(t).Text));
 		// Form1 needs a frame width that is a multiple of four (its Bitmap's stride is width*3).
 		Get<TextBox>("textBox_XA").Text="12";
 		Click("button_one_Click");
