@@ -1,7 +1,8 @@
 /* Stand-in for the Windows calls that Form1 declares: kernel32.dll QueryPerformanceFrequency and
    QueryPerformanceCounter, and User32.dll SendMessage. Cropping.exe.config maps both DLLs here under
    Mono. SendMessage hands the message to User32.SendMessage (stubs/User32.cs) in the Cropping
-   assembly through Mono's embedding API, whose functions the mono binary exports. */
+   assembly through Mono's embedding API, whose functions the mono binary exports. A P/Invoke call runs
+   in GC safe mode, and the runtime must only be entered in GC unsafe mode. */
 #include <stdint.h>
 #include <time.h>
 
@@ -14,6 +15,8 @@ MonoMethodDesc *mono_method_desc_new(const char *name, int include_namespace);
 MonoMethod *mono_method_desc_search_in_image(MonoMethodDesc *desc, MonoImage *image);
 MonoObject *mono_runtime_invoke(MonoMethod *method, void *obj, void **params, MonoObject **exc);
 void *mono_object_unbox(MonoObject *obj);
+void *mono_threads_enter_gc_unsafe_region(void **stackdata);
+void mono_threads_exit_gc_unsafe_region(void *cookie, void **stackdata);
 
 /* A 10 MHz monotonic counter, written as the 64-bit count that Windows writes. */
 int16_t QueryPerformanceFrequency(int64_t *frequency)
@@ -33,9 +36,13 @@ int16_t QueryPerformanceCounter(int64_t *count)
 int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
 {
 	static MonoMethod *deliver;
-	void *args[] = { &hWnd, &Msg, &wParam, &lParam };
+	void *args[] = { &hWnd, &Msg, &wParam, &lParam }, *stackdata, *cookie;
+	int result;
+	cookie = mono_threads_enter_gc_unsafe_region(&stackdata);
 	if (!deliver)
 		deliver = mono_method_desc_search_in_image(mono_method_desc_new("User32:SendMessage", 0),
 			mono_image_loaded("Cropping"));
-	return *(int *)mono_object_unbox(mono_runtime_invoke(deliver, 0, args, 0));
+	result = *(int *)mono_object_unbox(mono_runtime_invoke(deliver, 0, args, 0));
+	mono_threads_exit_gc_unsafe_region(cookie, &stackdata);
+	return result;
 }

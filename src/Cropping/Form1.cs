@@ -91,6 +91,7 @@ namespace Cropping
 					// 333,667, the rate is about 29.97 fps and the interval about 0.0334 s.
 					textBox_rate.Text=(Clock/(Cur-Pre)).ToString();
 					textBox_interval.Text=((Cur-Pre)/Clock).ToString();
+					if(pictureBox1.Image!=null && pictureBox1.Image!=bmp)pictureBox1.Image.Dispose();
 					pictureBox1.Image=bmp;
 					this.pictureBox1.Width=bmp.Width;
 					this.pictureBox1.Height=bmp.Height;
@@ -202,10 +203,10 @@ namespace Cropping
 			radioButton_callback.Checked=true;
 			textBox_XA.Text="480";
 			textBox_XO.Text="160";
-			textBox_XS.Text="0.8";
+			textBox_XS.Text=0.8.ToString();
 			textBox_YA.Text="360";
 			textBox_YO.Text="120";
-			textBox_YS.Text="0.8";
+			textBox_YS.Text=0.8.ToString();
 			// Ports are probed in order until initialisation fails. The message then shows how
 			// many ports responded.
 			for (UInt16 i=0;i<Max_Port;i++) 
@@ -805,6 +806,7 @@ namespace Cropping
 
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
+			if(pictureBox1.Image!=null)pictureBox1.Image.Dispose();
 			pictureBox1.Image=null; 
 			button_one_Click(sender,e);
 			// The timer is enabled again because button_set_Click turns it off on every tick.
@@ -841,8 +843,8 @@ namespace Cropping
 			saveFileDialog1.Filter="Color TIF Files (*.tif)|*.tif|Color BMP Files (*.bmp)|*.bmp|Jpeg Files (*.jpg)|*.jpg";    
 			saveFileDialog1.Title = "Save an Image File";            
 			saveFileDialog1.FileName="Image";        
-			saveFileDialog1.ShowDialog();            
-			if (saveFileDialog1.FileName != "")            
+			DialogResult answer=saveFileDialog1.ShowDialog();            
+			if (answer == DialogResult.OK && saveFileDialog1.FileName != "")            
 			 {                
 				// The filter index picks the file type passed to the driver: 0 TIF, 1 BMP, 2 JPG.
 				switch(saveFileDialog1.FilterIndex)

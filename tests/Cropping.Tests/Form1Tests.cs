@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,11 +19,12 @@ public class Form1Tests : IDisposable
 	static readonly string[] Crop_Fields=new[]{"textBox_XO","textBox_YO","textBox_XA","textBox_YA","textBox_XS","textBox_YS"};
 	readonly List<string> messages=new List<string>();
 	readonly System.Windows.Forms.Timer closer=new System.Windows.Forms.Timer();
-	readonly Form1 form;
+	DialogResult answer=DialogResult.Cancel;	// OK presses the accept button; else the box is closed.
+	Form1 form;
 
 	public Form1Tests()
 	{
-		// Message boxes and the Save dialog are modal: close each one, on its own thread, and keep its text.
+		// Message boxes and the Save dialog are modal: answer each one, on its own thread, and keep its text.
 		closer.Interval=50;
 		closer.Tick+=delegate
 		{
@@ -31,7 +33,7 @@ public class Form1Tests : IDisposable
 				FieldInfo text=box.GetType().GetField("msgbox_text",Private);
 				if(text!=null)
 					messages.Add((string)text.GetValue(box));
-				box.BeginInvoke(new MethodInvoker(box.Close));
+				box.BeginInvoke(answer==DialogResult.OK?new MethodInvoker(box.AcceptButton.PerformClick):box.Close);
 			}
 		};
 		closer.Start();
@@ -162,24 +164,47 @@ public class Form1Tests : IDisposable
 	}
 
 	[Fact]
-	public void Save_writes_tif_bmp_and_jpeg()
+	public void Save_writes_tif_bmp_and_jpeg_and_nothing_when_cancelled()
 	{
 		string folder=Path.Combine(Path.GetTempPath(),Guid.NewGuid().ToString());
 		Directory.CreateDirectory(folder);
 		Environment.CurrentDirectory=folder;
+		Get<SaveFileDialog>("saveFileDialog1").InitialDirectory=folder;
 		Click("button_one_Click");
 		Assert.True(Wait(()=>Get<TextBox>("textBox_C").Text=="1"));
-		foreach(var type in new[]{ImageFormat.Tiff,ImageFormat.Bmp,ImageFormat.Jpeg}.Select((f,i)=>new{Format=f,Index=i+1}))
+		answer=DialogResult.OK;
+		foreach(var type in new[]{ImageFormat.Tiff,ImageFormat.Bmp,ImageFormat.Jpeg}.Select((f,i)=>new{Format=f,Index=i+1,Name="Image."+new[]{"tif","bmp","jpg"}[i]}))
 		{
-			// The dialog is closed unanswered: it keeps the file name "Image" and the filter index set here.
+			// Save is pressed on the preset name "Image", and the dialog adds the extension of the type set here.
 			Get<SaveFileDialog>("saveFileDialog1").FilterIndex=type.Index;
 			Click("button_save_Click");
-			using(Image saved=Image.FromStream(new MemoryStream(File.ReadAllBytes("Image"))))
+			using(Image saved=Image.FromStream(new MemoryStream(File.ReadAllBytes(type.Name))))
 			{
 				Assert.Equal(type.Format.Guid,saved.RawFormat.Guid);
 				Assert.Equal(new Size(384,288),saved.Size);
 			}
-			File.Delete("Image");
+			File.Delete(type.Name);
+		}
+		answer=DialogResult.Cancel;
+		Click("button_save_Click");
+		Assert.Empty(Directory.GetFiles(folder));
+	}
+
+	[Fact]
+	public void One_shot_under_a_comma_locale_keeps_the_default_scale()
+	{
+		CultureInfo culture=Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture=new CultureInfo("de-DE");
+		try
+		{
+			form.Close();
+			form=new Form1();
+			form.Show();
+			Assert_Cropped_Shot();
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture=culture;
 		}
 	}
 
