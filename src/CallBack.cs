@@ -1,6 +1,3 @@
 using System;
 
-/// <summary>
-/// BufferAddress is pointer-sized via nint; PortNo ranges 0 to 65535.
-/// </summary>
-public delegate void CallBack(nint BufferAddress, ushort PortNo);
+public delegate void CallBack(IntPtr BufferAddress, UInt16 PortNo);
