@@ -843,8 +843,7 @@ namespace Cropping
 			saveFileDialog1.Filter="Color TIF Files (*.tif)|*.tif|Color BMP Files (*.bmp)|*.bmp|Jpeg Files (*.jpg)|*.jpg";    
 			saveFileDialog1.Title = "Save an Image File";            
 			saveFileDialog1.FileName="Image";        
-			DialogResult answer=saveFileDialog1.ShowDialog();            
-			if (answer == DialogResult.OK && saveFileDialog1.FileName != "")            
+			if (saveFileDialog1.ShowDialog() == DialogResult.OK && saveFileDialog1.FileName != "")            
 			 {                
 				// The filter index picks the file type passed to the driver: 0 TIF, 1 BMP, 2 JPG.
 				switch(saveFileDialog1.FilterIndex)
